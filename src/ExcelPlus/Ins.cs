@@ -833,11 +833,17 @@ namespace ExcelPlus
             SQLiteConnectionStringBuilder scsb = new SQLiteConnectionStringBuilder();
             // The settings are stored in an encrypted SQLite file that carries an .ini extension
             // in the startup folder.
-            scsb.DataSource = Application.StartupPath + "\\server_settings.ini";
+            string file = Path.Combine(Application.StartupPath, "server_settings.ini");
+            scsb.DataSource = file;
             scsb.Password = "YOUR_DB_PASSWORD";
             sqlConnection.ConnectionString = scsb.ToString();
             try
             {
+                // The first run creates the settings file with its tables and the administrator.
+                if (!File.Exists(file))
+                {
+                    Create配置表(file);
+                }
                 // conn returns the sqlConnection just assigned, so this opens the new connection.
                 conn.Open();
                 // All later static helpers use this one shared command, so ConnectDB must succeed
@@ -943,10 +949,8 @@ namespace ExcelPlus
 
         #region 创建配置表
         // 创建表
-        private void Create配置表(string s)
+        private static void Create配置表(string s)
         {
-            s = Application.StartupPath + "\\Settings.ini";
-
             StringBuilder stb = new StringBuilder();
             SQLiteConnection conn1 = new SQLiteConnection();
             SQLiteConnection conn = conn1;
@@ -977,8 +981,8 @@ namespace ExcelPlus
             #endregion
 
             stb.Clear();
-            // This insert has no existence check, so each run adds another administrator row while
-            // the create statements above are skipped.
+            // ConnectDB calls this only when the settings file does not exist yet, so the
+            // administrator row is added once.
             stb.Append("insert into grzhb values(null,1,'管理员','',null,0,@buffer,1,null)");
             cmd.CommandText = stb.ToString();
             cmd.Parameters.AddWithValue("@buffer", bbuffer);

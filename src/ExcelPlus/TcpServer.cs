@@ -278,6 +278,7 @@ namespace ExcelPlus
             }
             // 设置发送标志为无数据发送.
             channel.isSendBusy = false;
+            IPEndPoint remoteEndPoint = channel.AcceptSocket.RemoteEndPoint as IPEndPoint;
 
             bool willRaiseEvent = channel.AcceptSocket.ReceiveAsync(channel.ReceiveChannel);
 
@@ -292,7 +293,7 @@ namespace ExcelPlus
             StartAccept(acceptEventArgs);
 
             if (ClientConnected != null) {
-                this.ClientConnected(acceptEventArgs.RemoteEndPoint as IPEndPoint);
+                this.ClientConnected(remoteEndPoint);
             }
             // 显示
             this.RefreshUI();
@@ -1051,6 +1052,10 @@ namespace ExcelPlus
         protected internal const int messageHeadSize = 5;
 
         protected internal const int messageTagSize = 4;
+
+        protected internal const int HeadSize = messageHeadSize;
+
+        protected internal const int MsgLength = messageTagSize;
 
         protected internal static int messageSize1 = 512 * 128;
         protected internal static int messageSize2 = 512 * 512;

@@ -1,0 +1,233 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace ExcelPlus.Tests
+{
+    /// <summary>
+    /// 一个在回环端口监听的 TcpServer，记录它引发的事件.
+    /// </summary>
+    public class ServerFixture
+    {
+        internal TcpServer Server = new TcpServer();
+        internal int Port = TestEnvironment.FreePort();
+        internal ConcurrentQueue<string> Events = new ConcurrentQueue<string>();
+        internal ConcurrentQueue<Channel> Disconnected = new ConcurrentQueue<Channel>();
+        internal string ReceivePath = Path.Combine(Path.GetTempPath(), "excelplus-receive") + Path.DirectorySeparatorChar;
+
+        public ServerFixture()
+        {
+            TestEnvironment.FreshSettings();
+            Ins.FMain = null;
+            Directory.CreateDirectory(ReceivePath);
+            Server.ReceivePath = ReceivePath;
+            Server.ServerID = 1001;
+            Server.ServerName = "服务器1001";
+            Server.rb = new RichTextBox();
+            Server.Clients.Add(1, new P2PClient { ID = 1, Name = "管理员", Password = "" });
+            Server.ClientAccountAdd += c => Events.Enqueue("add " + c.ID + " " + c.Name);
+            Server.UserLogin += (c, id) => Events.Enqueue("login " + id);
+            Server.MessageReceived += (c, buffer, offset, count) => Events.Enqueue(c.MessageType + " " + Encoding.UTF8.GetString(buffer, offset, count).Length);
+            Server.CopyFile += c => Events.Enqueue("copy");
+            Server.RegSumResult += d => Events.Enqueue("sum " + d);
+            Server.ClientConnected += ep => Events.Enqueue("connected " + ep.Address);
+            Server.ClientDisconnected += c => Disconnected.Enqueue(c);
+            Server.Initialize(Port, 100, new ListBox());
+        }
+
+        internal void Expect(string e)
+        {
+            TestEnvironment.WaitUntil(() => Events.Contains(e));
+        }
+    }
+
+    public class TcpServerTests : IClassFixture<ServerFixture>
+    {
+        private ServerFixture f;
+        private TcpServer server;
+
+        public TcpServerTests(ServerFixture fixture)
+        {
+            f = fixture;
+            server = fixture.Server;
+        }
+
+        private int Login(WireClient client, string name, string password)
+        {
+            client.SendSystem(SystemMessageType.ClientLogin, "服务器1001", name, password);
+            BinaryReader reply = client.ReceiveSystem(SystemMessageType.ClientLoginResult);
+            return reply.ReadInt32();
+        }
+
+        [Fact]
+        public void ApplyAccountIsAllowedOnlyWhenOpenAndForThisServer()
+        {
+            using (WireClient client = new WireClient(f.Port))
+            {
+                server.ClientApplyAccountControl = 0;
+                client.SendSystem(SystemMessageType.ClientApplyAccount, "服务器1001", "张三", "123", "备注");
+                Assert.Equal(-1, client.ReceiveSystem(SystemMessageType.ClientApplyAccountResult).ReadInt32());
+
+                server.ClientApplyAccountControl = 1;
+                client.SendSystem(SystemMessageType.ClientApplyAccount, "别的服务器", "张三", "123", "备注");
+                Assert.Equal(-1, client.ReceiveSystem(SystemMessageType.ClientApplyAccountResult).ReadInt32());
+
+                client.SendSystem(SystemMessageType.ClientApplyAccount, "服务器1001", "张三", "123", "备注");
+                BinaryReader reply = client.ReceiveSystem(SystemMessageType.ClientApplyAccountResult);
+                Assert.Equal(1, reply.ReadInt32());
+                Assert.Equal(1001, reply.ReadInt32());
+                int id = reply.ReadInt32();
+                Assert.Equal("服务器1001", reply.ReadString());
+                Assert.Equal("张三", reply.ReadString());
+                f.Expect("add " + id + " 张三");
+                Assert.Equal("123", server.Clients[id].Password);
+            }
+        }
+
+        [Fact]
+        public void LoginAnswersEachState()
+        {
+            server.Clients[50] = new P2PClient { ID = 50, Name = "李四", Password = "pw" };
+            using (WireClient first = new WireClient(f.Port))
+            using (WireClient second = new WireClient(f.Port))
+            {
+                Assert.Equal(-3, Login(first, "无此人", "pw"));
+                Assert.Equal(-1, Login(first, "李四", "wrong"));
+
+                server.Expired = true;
+                server.AccountSum = 0;
+                Assert.Equal(-6, Login(first, "李四", "pw"));
+                server.AccountSum = 300 * 10;
+                Assert.Equal(1, Login(first, "李四", "pw"));
+                server.Expired = false;
+                f.Expect("login 50");
+                Assert.True(server.Clients[50].IsOnline);
+
+                Assert.Equal(-2, Login(second, "李四", "pw"));
+            }
+        }
+
+        [Fact]
+        public void LoginReplyCarriesTheAccountRights()
+        {
+            server.Clients[1].IsOnline = false;
+            using (WireClient client = new WireClient(f.Port))
+            {
+                client.SendSystem(SystemMessageType.ClientLogin, "服务器1001", "管理员", "");
+                BinaryReader reply = client.ReceiveSystem(SystemMessageType.ClientLoginResult);
+                Assert.Equal(1, reply.ReadInt32());
+                Assert.Equal(1001, reply.ReadInt32());
+                Assert.Equal(1, reply.ReadInt32());
+                Assert.Equal(8, reply.ReadInt32());
+                Assert.Equal(new byte[] { 0, 0, 0, 0, 0x3f, 0x04, 0, 0 }, reply.ReadBytes(8));
+            }
+        }
+
+        [Fact]
+        public void ChangePasswordNeedsTheOldPassword()
+        {
+            server.Clients[60] = new P2PClient { ID = 60, Name = "王五", Password = "old" };
+            using (WireClient client = new WireClient(f.Port))
+            {
+                client.SendSystem(SystemMessageType.ClientChangePassword, 60, "bad", "new");
+                Assert.Equal(0, client.ReceiveSystem(SystemMessageType.ClientChangePasswordResult).ReadInt32());
+                client.SendSystem(SystemMessageType.ClientChangePassword, 60, "old", "new");
+                Assert.Equal(1, client.ReceiveSystem(SystemMessageType.ClientChangePasswordResult).ReadInt32());
+                Assert.Equal("new", server.Clients[60].Password);
+            }
+        }
+
+        private static byte[] FileMessage(string name, byte[] content)
+        {
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(ms);
+            writer.Write(content.Length);
+            writer.Write(content);
+            writer.Write(name);
+            return ms.ToArray();
+        }
+
+        [Fact]
+        public void FileIsWrittenUnderReceivePathOnly()
+        {
+            string outside = Path.Combine(Path.GetTempPath(), "excelplus-outside.txt");
+            File.Delete(outside);
+            using (WireClient client = new WireClient(f.Port))
+            {
+                client.Send(TcpMessageType.File, FileMessage("../excelplus-outside.txt", new byte[] { 9 }));
+                client.Send(TcpMessageType.File, FileMessage("报表.xls", new byte[] { 1, 2, 3 }));
+                TestEnvironment.WaitUntil(() => File.Exists(f.ReceivePath + "报表.xls"));
+                client.Send(TcpMessageType.String, Encoding.UTF8.GetBytes("你好"));
+                f.Expect("String 2");
+            }
+            f.Expect("File " + Encoding.UTF8.GetString(FileMessage("报表.xls", new byte[] { 1, 2, 3 })).Length);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(f.ReceivePath + "报表.xls"));
+            Assert.False(File.Exists(outside));
+        }
+
+        [Fact]
+        public void SpecifiedCopyFileAndShutDownWithCancel()
+        {
+            File.Delete(TestEnvironment.ShutdownLog);
+            using (WireClient client = new WireClient(f.Port))
+            {
+                client.Send(TcpMessageType.Specified, new byte[] { (byte)TcpSpecified.CopyFile });
+                f.Expect("copy");
+                client.Send(TcpMessageType.Specified, new byte[] { (byte)TcpSpecified.ShutDown });
+                Form box = null;
+                TestEnvironment.WaitUntil(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == Const.TEXT_TITLE)) != null);
+                Assert.Equal(new[] { "-s -t 30" }, File.ReadAllLines(TestEnvironment.ShutdownLog));
+                box.Invoke(new MethodInvoker(() => ((Button)box.CancelButton).PerformClick()));
+                TestEnvironment.WaitUntil(() => File.ReadAllLines(TestEnvironment.ShutdownLog).Length == 2);
+                Assert.Equal("-a", File.ReadAllLines(TestEnvironment.ShutdownLog)[1]);
+            }
+        }
+
+        [Fact]
+        public void RegResultsReachTheEventAndTheTextBox()
+        {
+            using (WireClient client = new WireClient(f.Port))
+            {
+                MemoryStream ms = new MemoryStream();
+                BinaryWriter writer = new BinaryWriter(ms);
+                writer.Write((byte)SystemMessageType.RegSumResult);
+                writer.Write(1234.5);
+                client.Send(TcpMessageType.Unspecified, ms.ToArray());
+                f.Expect("sum 1234.5");
+
+                client.SendSystem(SystemMessageType.RegCardResult, "卡号 A-1");
+                TestEnvironment.WaitUntil(() => server.rb.Text == "卡号 A-1");
+            }
+        }
+
+        [Fact]
+        public void LongReplyArrivesWholeAndDisconnectFreesTheChannel()
+        {
+            server.Clients[70] = new P2PClient { ID = 70, Name = "赵六", Password = "pw" };
+            Channel channel;
+            int disconnects;
+            using (WireClient client = new WireClient(f.Port))
+            {
+                Assert.Equal(1, Login(client, "赵六", "pw"));
+                f.Expect("connected " + IPAddress.Loopback);
+                byte[] big = new byte[TcpServer.SocketBufferSize * 3 + 123];
+                new Random(2).NextBytes(big);
+                server.Clients[70].Channel.PostMessage(TcpMessageType.Instruction, big);
+                TcpMessageType type;
+                Assert.Equal(big, client.Receive(out type));
+                Assert.Equal(TcpMessageType.Instruction, type);
+                channel = server.Clients[70].Channel;
+                disconnects = f.Disconnected.Count(c => c == channel);
+            }
+            TestEnvironment.WaitUntil(() => f.Disconnected.Count(c => c == channel) > disconnects);
+            Assert.False(server.Clients[70].IsOnline);
+            Assert.Contains(channel, server.Channels.FreeChannels);
+        }
+    }
+}
