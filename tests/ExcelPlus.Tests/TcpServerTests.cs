@@ -33,7 +33,7 @@ namespace ExcelPlus.Tests
             Server.Clients.Add(1, new P2PClient { ID = 1, Name = "管理员", Password = "" });
             Server.ClientAccountAdd += c => Events.Enqueue("add " + c.ID + " " + c.Name);
             Server.UserLogin += (c, id) => Events.Enqueue("login " + id);
-            Server.MessageReceived += (c, buffer, offset, count) => Events.Enqueue(c.MessageType + " " + Encoding.UTF8.GetString(buffer, offset, count).Length);
+            Server.MessageReceived += (c, buffer, offset, count) => Events.Enqueue(c.MessageType + " " + count);
             Server.CopyFile += c => Events.Enqueue("copy");
             Server.RegSumResult += d => Events.Enqueue("sum " + d);
             Server.ClientConnected += ep => Events.Enqueue("connected " + ep.Address);
@@ -158,16 +158,17 @@ namespace ExcelPlus.Tests
         {
             string outside = Path.Combine(Path.GetTempPath(), "excelplus-outside.txt");
             File.Delete(outside);
+            byte[] content = new byte[TcpServer.SocketBufferSize * 2];
+            new Random(3).NextBytes(content);
             using (WireClient client = new WireClient(f.Port))
             {
                 client.Send(TcpMessageType.File, FileMessage("../excelplus-outside.txt", new byte[] { 9 }));
-                client.Send(TcpMessageType.File, FileMessage("报表.xls", new byte[] { 1, 2, 3 }));
-                TestEnvironment.WaitUntil(() => File.Exists(f.ReceivePath + "报表.xls"));
+                client.Send(TcpMessageType.File, FileMessage("报表.xls", content));
                 client.Send(TcpMessageType.String, Encoding.UTF8.GetBytes("你好"));
-                f.Expect("String 2");
+                f.Expect("String 6");
             }
-            f.Expect("File " + Encoding.UTF8.GetString(FileMessage("报表.xls", new byte[] { 1, 2, 3 })).Length);
-            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(f.ReceivePath + "报表.xls"));
+            f.Expect("File " + FileMessage("报表.xls", content).Length);
+            Assert.Equal(content, File.ReadAllBytes(f.ReceivePath + "报表.xls"));
             Assert.False(File.Exists(outside));
         }
 

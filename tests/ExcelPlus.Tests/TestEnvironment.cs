@@ -26,15 +26,7 @@ namespace ExcelPlus.Tests
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             Environment.SetEnvironmentVariable("SHUTDOWN_LOG", ShutdownLog);
             int port = FreePort();
-            // 替身服务的输出读走丢弃，免得它写满管道而停住.
-            cloudService = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(Root, "stubs", "cloud_service.py") + "\" " + port)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            });
-            cloudService.BeginOutputReadLine();
-            cloudService.BeginErrorReadLine();
+            cloudService = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(Root, "stubs", "cloud_service.py") + "\" " + port) { UseShellExecute = false });
             AppDomain.CurrentDomain.ProcessExit += delegate { cloudService.Kill(); };
             HttpCloudServer.Url = "http://127.0.0.1:" + port + "/";
             WaitUntil(() => CanConnect(port));
