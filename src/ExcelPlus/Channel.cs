@@ -132,7 +132,7 @@ namespace ExcelPlus
         private int ReadMessageLength()
         {
             int length = BitConverter.ToInt32(Channels.msgLengthBuffer.ReceiveBufferBlock, msgLengthOffset);
-            if (length < 0)
+            if (length < 0 || length > TcpServer.maxMessageSize)
             {
                 throw new InvalidDataException("Invalid message length.");
             }
@@ -438,11 +438,11 @@ namespace ExcelPlus
 
         private void Send()
         {
-            if (this.sendMessageQueue.Count == 0) return;
-
             lock (this.sendMessageQueue)
             {
+                if (this.isSendBusy || this.sendMessageQueue.Count == 0) return;
                 this.SendMessage = this.sendMessageQueue.Dequeue();
+                this.isSendBusy = true;
             }
 
             this.sentMessageCount = -TcpServer.HeadSize;
@@ -482,14 +482,14 @@ namespace ExcelPlus
         /// <param name="message">消息内容</param>
         public void PostMessage(TcpMessageType messageType, byte[] message)
         {
-            if (!this.isSendBusy && this.sendMessageQueue.Count == 0)
+            lock (this.sendMessageQueue)
             {
-                this.SendMessage = new TcpMessage((byte)messageType, message);
-                QuickSend();
-            }
-            else
-            {
-                lock (this.sendMessageQueue)
+                if (!this.isSendBusy && this.sendMessageQueue.Count == 0)
+                {
+                    this.SendMessage = new TcpMessage((byte)messageType, message);
+                    QuickSend();
+                }
+                else
                 {
                     this.sendMessageQueue.Enqueue(new TcpMessage((byte)messageType, message));
                 }

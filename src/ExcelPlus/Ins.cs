@@ -1036,8 +1036,10 @@ namespace ExcelPlus
             // The code checks first and then inserts or updates, because the key is the primary
             // key and a second insert of the same key would fail.
             cmd.CommandText = "select count(*) from pzb where key = @key";
+            cmd.Parameters.Clear();
             cmd.Parameters.AddWithValue("@key", key);
             Object o = cmd.ExecuteScalar();
+            cmd.Parameters.Clear();
             if (Convert.ToInt32(o) == 0)
             {
                 cmd.CommandText = "insert into pzb values(@key,@value)";
@@ -1066,8 +1068,10 @@ namespace ExcelPlus
             // them back with BitConverter.ToInt32.
             Byte[] values = BitConverter.GetBytes(value);
             cmd.CommandText = "select count(*) from pzb where key = @key";
+            cmd.Parameters.Clear();
             cmd.Parameters.AddWithValue("@key", key);
             Object o = cmd.ExecuteScalar();
+            cmd.Parameters.Clear();
             if (Convert.ToInt32(o) == 0)
             {
                 cmd.CommandText = "insert into pzb values(@key,@value)";
@@ -1093,8 +1097,10 @@ namespace ExcelPlus
         public static void WriteSettings(string key, byte[] value)
         {
             cmd.CommandText = "select count(*) from pzb where key = @key";
+            cmd.Parameters.Clear();
             cmd.Parameters.AddWithValue("@key", key);
             Object o = cmd.ExecuteScalar();
+            cmd.Parameters.Clear();
             if (Convert.ToInt32(o) == 0)
             {
                 cmd.CommandText = "insert into pzb values(@key,@value)";
@@ -1118,8 +1124,10 @@ namespace ExcelPlus
             // A bool is stored as a single byte.
             byte[] values = BitConverter.GetBytes(value);
             cmd.CommandText = "select count(*) from pzb where key = @key";
+            cmd.Parameters.Clear();
             cmd.Parameters.AddWithValue("@key", key);
             Object o = cmd.ExecuteScalar();
+            cmd.Parameters.Clear();
             if (Convert.ToInt32(o) == 0)
             {
                 cmd.CommandText = "insert into pzb values(@key,@value)";
@@ -1145,33 +1153,43 @@ namespace ExcelPlus
             // The transaction is begun before the open check, so the connection must already be
             // open when this is called.
             trans = Ins.conn.BeginTransaction();
-            if (conn.State != ConnectionState.Open)
+            try
             {
-                conn.Open();
+                if (conn.State != ConnectionState.Open)
+                {
+                    conn.Open();
+                }
+
+                StringBuilder stb = new StringBuilder();
+
+                // There is no "if not exists" here, so a second call throws because the table is
+                // already there.
+                stb.Append("create table yhmmb(id INTEGER PRIMARY KEY AUTOINCREMENT,ygid,mm,xm,zw,qx blob)");
+                cmd.CommandText = stb.ToString();
+                cmd.ExecuteNonQuery();
+
+                #region 所有权限的byte数组
+                Byte[] bbuffer = new byte[] {
+                    0x00,0x00,0x00,0x00,0x3f,0x04,0x00,0x00};
+                #endregion
+
+                stb.Clear();
+                stb.Append("insert into yhmmb values(null,1,null,'系统管理员','负责人',@buffer)");
+                cmd.CommandText = stb.ToString();
+                cmd.Parameters.Clear();
+                cmd.Parameters.AddWithValue("@buffer", bbuffer);
+                cmd.ExecuteNonQuery();
+
+
+                // The table and its first administrator row are committed together.
+                trans.Commit();
             }
-
-            StringBuilder stb = new StringBuilder();
-
-            // There is no "if not exists" here, so a second call throws because the table is
-            // already there.
-            stb.Append("create table yhmmb(id INTEGER PRIMARY KEY AUTOINCREMENT,ygid,mm,xm,zw,qx blob)");
-            cmd.CommandText = stb.ToString();
-            cmd.ExecuteNonQuery();
-
-            #region 所有权限的byte数组
-            Byte[] bbuffer = new byte[] {
-                0x00,0x00,0x00,0x00,0x3f,0x04,0x00,0x00};
-            #endregion
-
-            stb.Clear();
-            stb.Append("insert into yhmmb values(null,1,null,'系统管理员','负责人',@buffer)");
-            cmd.CommandText = stb.ToString();
-            cmd.Parameters.AddWithValue("@buffer", bbuffer);
-            cmd.ExecuteNonQuery();
-
-
-            // The table and its first administrator row are committed together.
-            trans.Commit();
+            catch
+            {
+                // 失败时回滚，共享连接不留在事务中.
+                trans.Rollback();
+                throw;
+            }
         }
         #endregion
 
@@ -1195,6 +1213,7 @@ namespace ExcelPlus
             // affects tables that have an entry in sqlite_sequence.
             Ins.StringBuilder.Append("update sqlite_sequence set seq = 0 where name = @name");
             Ins.cmd.CommandText = Ins.StringBuilder.ToString();
+            Ins.cmd.Parameters.Clear();
             Ins.cmd.Parameters.AddWithValue("@name", tbName);
             Ins.cmd.ExecuteNonQuery();
         }
@@ -1212,6 +1231,7 @@ namespace ExcelPlus
         public static object QuerySettingsByName(string key)
         {
             cmd.CommandText = "select value from pzb where key = @key limit 1";
+            cmd.Parameters.Clear();
             cmd.Parameters.AddWithValue("@key", key);
             // This returns null when the key is absent, so callers that use "as byte[]" get null.
             return cmd.ExecuteScalar();

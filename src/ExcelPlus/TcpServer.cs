@@ -270,10 +270,17 @@ namespace ExcelPlus
         /// <param name="acceptEventArgs">SocketAsyncEventArg associated with the completed accept operation.</param>
         private void ProcessAccept(SocketAsyncEventArgs acceptEventArgs)
         {
-
+            // 监听Socket已关闭(Stop).
+            if (acceptEventArgs.SocketError == SocketError.OperationAborted)
+            {
+                return;
+            }
             Channel channel = channels.Pop(acceptEventArgs.AcceptSocket);
             if (channel == null)
             {
+                // 没有空闲通道：关闭这个连接，继续接受下一个连接请求.
+                acceptEventArgs.AcceptSocket.Close();
+                StartAccept(acceptEventArgs);
                 return;
             }
             // 设置发送标志为无数据发送.
@@ -286,7 +293,7 @@ namespace ExcelPlus
             {
                 lock (channel)
                 {
-                    ProcessReceive(channel.ReceiveChannel);
+                    ReceiveChannel_Completed(listenSocket, channel.ReceiveChannel);
                 }
             }
             // 然后重复使用e, 再接下一个连接请求.
@@ -304,7 +311,15 @@ namespace ExcelPlus
         {
             if (e.LastOperation == SocketAsyncOperation.Receive)
             {
-                ProcessReceive(e);
+                try
+                {
+                    ProcessReceive(e);
+                }
+                catch (InvalidDataException)
+                {
+                    // 消息长度无效，断开这个连接.
+                    CloseClientSocket(e.UserToken as Channel);
+                }
             }
             else if (e.SocketError == SocketError.ConnectionReset)
             {
@@ -540,6 +555,12 @@ namespace ExcelPlus
                             }
                             break;
                         case (byte)TcpSpecified.ShutDown: // 远程关机.
+                            // 只执行已登录客户端的关机指令.
+                            P2PClient user;
+                            if (!clients.TryGetValue(channel.UserID, out user) || !user.IsOnline || user.Channel != channel)
+                            {
+                                break;
+                            }
                             ShutDownComputer.ShutDown();
                             if (DialogResult.Cancel == MessageBox.Show(Ins.FMain, "收到远程关机指令，正在执行30秒后关机，要取消关机请点击“取消”按钮。", Const.TEXT_TITLE, MessageBoxButtons.OKCancel))
                             {
@@ -717,9 +738,15 @@ namespace ExcelPlus
                                     writer.Write(ServerID);
                                     writer.Write(id);
 
-                                    Ins.cmd.CommandText = "select qx from grzhb where zh=@zh";
-                                    Ins.cmd.Parameters.AddWithValue("@zh", id);
-                                    byte[] qx = Ins.cmd.ExecuteScalar() as byte[];
+                                    byte[] qx = null;
+                                    if (登录状态 == 1)
+                                    {
+                                        using (SQLiteCommand cmd = new SQLiteCommand("select qx from grzhb where zh=@zh", Ins.conn))
+                                        {
+                                            cmd.Parameters.AddWithValue("@zh", id);
+                                            qx = cmd.ExecuteScalar() as byte[];
+                                        }
+                                    }
                                     int len = qx == null ? 0 : qx.Length;
                                     writer.Write(len);
                                     if (len > 0) writer.Write(qx);
@@ -743,9 +770,10 @@ namespace ExcelPlus
                                     string password = reader.ReadString();
                                     string passwordNew = reader.ReadString();
 
-                                    P2PClient client = clients[id];
+                                    P2PClient client;
+                                    clients.TryGetValue(id, out client);
                                     int state = 0;
-                                    if (client.Password.Equals(password))
+                                    if (client != null && client.Password.Equals(password))
                                     {
                                         client.Password = passwordNew;
                                         state = 1;
@@ -769,7 +797,8 @@ namespace ExcelPlus
                                     System.IO.MemoryStream ms = new System.IO.MemoryStream(channel.ReceivedMessageBuffer, channel.ReceiveMessageOffset + 1, channel.ReceiveMessageLength - 1);
                                     using (System.IO.BinaryReader reader = new System.IO.BinaryReader(ms))
                                     {
-                                        rb.Text = reader.ReadString();
+                                        string text = reader.ReadString();
+                                        rb.Invoke(new MethodInvoker(delegate { rb.Text = text; }));
                                     }
                                     break;
                                 }
@@ -808,8 +837,8 @@ namespace ExcelPlus
         {
             string basePath = string.IsNullOrEmpty(ReceivePath)
                 ? Path.GetFullPath("." + Path.DirectorySeparatorChar)
-                : Path.GetFullPath(ReceivePath);
-            string fullPath = Path.GetFullPath(ReceivePath + documentName);
+                : Path.GetFullPath(ReceivePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar);
+            string fullPath = Path.GetFullPath(Path.Combine(basePath, documentName));
             return fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase) ? fullPath : null;
         }
 
@@ -940,22 +969,23 @@ namespace ExcelPlus
                 return;
             }
 
-            channel.AcceptSocket.Shutdown(SocketShutdown.Both);
+            TryCloseSocket(channel);
             channel.AcceptSocket.Close();
             channel.AcceptSocket = null;
 
-            channels.Push(channel);
             channel.ReceiveReset();
             channel.SendReset();
 
             channel.sendMessageQueue.Clear();
 
-            if (clients.ContainsKey(channel.UserID))
+            if (clients.ContainsKey(channel.UserID) && clients[channel.UserID].Channel == channel)
             {
                 P2PClient p2PClient = clients[channel.UserID];
                 p2PClient.IsOnline = false;
                 p2PClient.LoginOutTicks = DateTime.Now.Ticks;
             }
+            // 重置完成后再放回会话池.
+            channels.Push(channel);
             if (ClientDisconnected != null)
                 ClientDisconnected(channel);
 
@@ -964,6 +994,12 @@ namespace ExcelPlus
 
         public void Stop()
         {
+            // 关闭监听Socket和所有连接.
+            listenSocket.Close();
+            foreach (Channel channel in new List<Channel>(channels.WorkingChannels.Values))
+            {
+                CloseClientSocket(channel);
+            }
             this.channels = null;
         }
 
@@ -1060,6 +1096,9 @@ namespace ExcelPlus
         protected internal static int messageSize1 = 512 * 128;
         protected internal static int messageSize2 = 512 * 512;
         protected internal static int messageSize3 = 512 * 2048;
+
+        // 消息的最大长度(64MB)，超过时断开连接.
+        protected internal static int maxMessageSize = 512 * 131072;
 
         private int messageCount1 = 8;
         private int messageCount2 = 32;

@@ -111,6 +111,7 @@ namespace ExcelPlus
             this.Invoke(new MethodInvoker(delegate
             {
                 Ins.cmd.CommandText = "insert into grzhb(zh,zhm,mm,ktrq,glzt,bz) values(@zh,@zhm,@mm,@ktrq,@glzt,@bz)";
+                Ins.cmd.Parameters.Clear();
                 Ins.cmd.Parameters.AddWithValue("@zh", client.ID);
                 Ins.cmd.Parameters.AddWithValue("@zhm", client.Name);
                 Ins.cmd.Parameters.AddWithValue("@mm", client.Password);
@@ -141,6 +142,7 @@ namespace ExcelPlus
                 return;
             }
             Ins.cmd.CommandText = "select qx from grzhb where zh=@zh";
+            Ins.cmd.Parameters.Clear();
             Ins.cmd.Parameters.AddWithValue("@zh", client.ID);
             byte[] buffer = Ins.cmd.ExecuteScalar() as byte[];
             using (frm_设置权限 frm = new frm_设置权限(buffer, client.ID, client.Name))

@@ -289,6 +289,7 @@ namespace ExcelPlus
             // dialog closes.
             this.buffer = AuthorityManage.GetAutsBytes(auts);
             Ins.cmd.CommandText = "update grzhb set qx=@qx where zh=@zh";
+            Ins.cmd.Parameters.Clear();
             Ins.cmd.Parameters.AddWithValue("@qx", this.buffer);
             Ins.cmd.Parameters.AddWithValue("@zh", zh);
             Ins.cmd.ExecuteNonQuery();

@@ -14,23 +14,30 @@ namespace TcpServer
 
         /// <summary>
         /// size is the byte length of the one backing array. count fixes the capacity of both the
-        /// free and used tables, whose entries start out null.
+        /// free and used tables; the free table starts with one block covering the whole array.
         /// </summary>
         public MemoryManager(int size, int count)
         {
             this.memory = new byte[size];
             this.freeAddress = new Address[count];
             this.usedAddress = new Address[count];
+            this.freeAddress[0] = new Address { Offset = 0, Length = size };
+            this.free = 1;
         }
 
         public int Alloc(int size)
         {
-            int a = free;
+            int a = 0;
             int pos;
             foreach (Address item in this.freeAddress)
             {
+                if (a >= free)
+                {
+                    break;
+                }
                 if (item.Length > size)
                 {
+                    this.usedAddress[used] = new Address();
                     this.usedAddress[used].Offset = item.Offset;
                     this.usedAddress[used].Length = size;
                     // Address is a class, so these writes change the entry held in freeAddress
@@ -38,13 +45,17 @@ namespace TcpServer
                     item.Offset += size;
                     item.Length -= size;
                     Interlocked.Increment(ref used);
-                    pos = item.Offset;
+                    pos = item.Offset - size;
                     return pos;
                 }
                 else
                 {
                     if (item.Length == size)
                     {
+                        // The whole block moves to the used table; the last free entry takes its slot.
+                        this.usedAddress[used] = item;
+                        this.freeAddress[a] = this.freeAddress[free - 1];
+                        this.freeAddress[free - 1] = null;
                         Interlocked.Increment(ref used);
                         Interlocked.Decrement(ref free);
                         pos = item.Offset;
@@ -52,10 +63,6 @@ namespace TcpServer
                     }
                 }
                 a++;
-                if (a > free)
-                {
-                    break;
-                }
             }
             // -1 signals that no free block was taken for this request.
             return -1;

@@ -48,6 +48,7 @@ namespace ExcelPlus.Tests
             Assert.Equal(new byte[] { 1, 0, 0, 0 }, Ins.QuerySettingsByName("wjbb"));
             Assert.Equal(new byte[] { 1 }, Ins.QuerySettingsByName("flag"));
             Assert.Null(Ins.QuerySettingsByName("absent"));
+            Assert.Equal(1, Ins.cmd.Parameters.Count);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -114,11 +115,41 @@ namespace ExcelPlus.Tests
         }
 
         [Fact]
+        public void ClosingARecycledChannelKeepsItsLastUserOnlineElsewhere()
+        {
+            server.Clients[55] = new P2PClient { ID = 55, Name = "周八", Password = "pw" };
+            TestEnvironment.WaitUntil(() => server.Channels.WorkingChannels.Count == 0);
+            WireClient first = new WireClient(f.Port);
+            Assert.Equal(1, Login(first, "周八", "pw"));
+            Channel recycled = server.Clients[55].Channel;
+            using (WireClient second = new WireClient(f.Port))
+            {
+                Assert.Equal(-2, Login(second, "周八", "pw"));
+                first.Dispose();
+                TestEnvironment.WaitUntil(() => !server.Clients[55].IsOnline);
+                WireClient third = new WireClient(f.Port);
+                Assert.Equal(-3, Login(third, "无此人", "pw"));
+                Assert.Equal(1, Login(second, "周八", "pw"));
+                int closed = f.Disconnected.Count(c => c == recycled);
+                third.Dispose();
+                TestEnvironment.WaitUntil(() => f.Disconnected.Count(c => c == recycled) > closed);
+                Assert.True(server.Clients[55].IsOnline);
+            }
+        }
+
+        [Fact]
         public void LoginReplyCarriesTheAccountRights()
         {
             server.Clients[1].IsOnline = false;
             using (WireClient client = new WireClient(f.Port))
             {
+                client.SendSystem(SystemMessageType.ClientLogin, "服务器1001", "管理员", "wrong");
+                BinaryReader refused = client.ReceiveSystem(SystemMessageType.ClientLoginResult);
+                Assert.Equal(-1, refused.ReadInt32());
+                Assert.Equal(1001, refused.ReadInt32());
+                Assert.Equal(1, refused.ReadInt32());
+                Assert.Equal(0, refused.ReadInt32());
+
                 client.SendSystem(SystemMessageType.ClientLogin, "服务器1001", "管理员", "");
                 BinaryReader reply = client.ReceiveSystem(SystemMessageType.ClientLoginResult);
                 Assert.Equal(1, reply.ReadInt32());
@@ -135,6 +166,8 @@ namespace ExcelPlus.Tests
             server.Clients[60] = new P2PClient { ID = 60, Name = "王五", Password = "old" };
             using (WireClient client = new WireClient(f.Port))
             {
+                client.SendSystem(SystemMessageType.ClientChangePassword, 9999, "old", "new");
+                Assert.Equal(0, client.ReceiveSystem(SystemMessageType.ClientChangePasswordResult).ReadInt32());
                 client.SendSystem(SystemMessageType.ClientChangePassword, 60, "bad", "new");
                 Assert.Equal(0, client.ReceiveSystem(SystemMessageType.ClientChangePasswordResult).ReadInt32());
                 client.SendSystem(SystemMessageType.ClientChangePassword, 60, "old", "new");
@@ -160,6 +193,7 @@ namespace ExcelPlus.Tests
             File.Delete(outside);
             byte[] content = new byte[TcpServer.SocketBufferSize * 2];
             new Random(3).NextBytes(content);
+            server.ReceivePath = f.ReceivePath.TrimEnd(Path.DirectorySeparatorChar);
             using (WireClient client = new WireClient(f.Port))
             {
                 client.Send(TcpMessageType.File, FileMessage("../excelplus-outside.txt", new byte[] { 9 }));
@@ -168,7 +202,9 @@ namespace ExcelPlus.Tests
                 f.Expect("String 6");
             }
             f.Expect("File " + FileMessage("报表.xls", content).Length);
+            server.ReceivePath = f.ReceivePath;
             Assert.Equal(content, File.ReadAllBytes(f.ReceivePath + "报表.xls"));
+            Assert.False(File.Exists(f.ReceivePath.TrimEnd(Path.DirectorySeparatorChar) + "报表.xls"));
             Assert.False(File.Exists(outside));
         }
 
@@ -176,10 +212,15 @@ namespace ExcelPlus.Tests
         public void SpecifiedCopyFileAndShutDownWithCancel()
         {
             File.Delete(TestEnvironment.ShutdownLog);
+            server.Clients[80] = new P2PClient { ID = 80, Name = "孙七", Password = "pw" };
             using (WireClient client = new WireClient(f.Port))
             {
                 client.Send(TcpMessageType.Specified, new byte[] { (byte)TcpSpecified.CopyFile });
                 f.Expect("copy");
+                client.Send(TcpMessageType.Specified, new byte[] { (byte)TcpSpecified.ShutDown });
+                Assert.Equal(-1, Login(client, "孙七", "bad"));
+                Assert.False(File.Exists(TestEnvironment.ShutdownLog));
+                Assert.Equal(1, Login(client, "孙七", "pw"));
                 client.Send(TcpMessageType.Specified, new byte[] { (byte)TcpSpecified.ShutDown });
                 Form box = null;
                 TestEnvironment.WaitUntil(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Text == Const.TEXT_TITLE)) != null);
@@ -193,6 +234,7 @@ namespace ExcelPlus.Tests
         [Fact]
         public void RegResultsReachTheEventAndTheTextBox()
         {
+            server.rb.CreateControl();
             using (WireClient client = new WireClient(f.Port))
             {
                 MemoryStream ms = new MemoryStream();
@@ -224,11 +266,89 @@ namespace ExcelPlus.Tests
                 Assert.Equal(big, client.Receive(out type));
                 Assert.Equal(TcpMessageType.Instruction, type);
                 channel = server.Clients[70].Channel;
+
+                // 每轮8个线程同时向空闲的通道提交消息.
+                byte[][] messages = Enumerable.Range(1, 8).Select(i => Enumerable.Repeat((byte)i, i * 2500).ToArray()).ToArray();
+                Barrier round = new Barrier(messages.Length + 1);
+                Thread[] posters = messages.Select(m => new Thread(() =>
+                {
+                    for (int n = 0; n < 50; n++)
+                    {
+                        round.SignalAndWait();
+                        channel.PostMessage(TcpMessageType.String, m);
+                    }
+                }) { IsBackground = true }).ToArray();
+                foreach (Thread poster in posters) poster.Start();
+                for (int n = 0; n < 50; n++)
+                {
+                    round.SignalAndWait();
+                    foreach (byte[] m in messages)
+                    {
+                        byte[] got = client.Receive(out type);
+                        Assert.Equal(messages[got[0] - 1], got);
+                    }
+                }
+                foreach (Thread poster in posters) poster.Join();
                 disconnects = f.Disconnected.Count(c => c == channel);
             }
             TestEnvironment.WaitUntil(() => f.Disconnected.Count(c => c == channel) > disconnects);
             Assert.False(server.Clients[70].IsOnline);
             Assert.Contains(channel, server.Channels.FreeChannels);
+        }
+
+        [Fact]
+        public void OversizeHeaderAndConnectionsBeyondThePoolAreClosed()
+        {
+            TcpMessageType type;
+            using (TcpClient tcp = new TcpClient("127.0.0.1", f.Port))
+            {
+                tcp.ReceiveTimeout = 15000;
+                tcp.GetStream().Write(new byte[] { 0xff, 0xff, 0xff, 0x7f, (byte)TcpMessageType.String }, 0, 5);
+                Assert.Equal(0, tcp.GetStream().Read(new byte[1], 0, 1));
+            }
+            TestEnvironment.WaitUntil(() => server.Channels.FreeChannels.Count == server.MaxClientCount);
+
+            WireClient[] all = Enumerable.Range(0, server.MaxClientCount).Select(i => new WireClient(f.Port)).ToArray();
+            TestEnvironment.WaitUntil(() => server.Channels.FreeChannels.Count == 0);
+            using (WireClient extra = new WireClient(f.Port))
+            {
+                Assert.Throws<EndOfStreamException>(() => extra.Receive(out type));
+            }
+            foreach (WireClient c in all) c.Dispose();
+            TestEnvironment.WaitUntil(() => server.Channels.FreeChannels.Count == server.MaxClientCount);
+            using (WireClient client = new WireClient(f.Port))
+            {
+                Assert.Equal(-3, Login(client, "无此人", "pw"));
+            }
+        }
+
+        [Fact]
+        public void MemoryManagerHandsOutEachBlockOnce()
+        {
+            global::TcpServer.MemoryManager memory = new global::TcpServer.MemoryManager(100, 4);
+            Assert.Equal(0, memory.Alloc(30));
+            Assert.Equal(30, memory.Alloc(30));
+            Assert.Equal(60, memory.Alloc(40));
+            Assert.Equal(-1, memory.Alloc(40));
+        }
+    }
+
+    public class TcpServerStopTests
+    {
+        [Fact]
+        public void StopClosesTheListenerAndTheConnections()
+        {
+            TcpServer server = new TcpServer();
+            int port = TestEnvironment.FreePort();
+            server.Initialize(port, 2, new ListBox());
+            using (WireClient client = new WireClient(port))
+            {
+                TestEnvironment.WaitUntil(() => server.Channels.WorkingChannels.Count == 1);
+                server.Stop();
+                TcpMessageType type;
+                Assert.Throws<EndOfStreamException>(() => client.Receive(out type));
+            }
+            Assert.Throws<SocketException>(() => new WireClient(port));
         }
     }
 }
