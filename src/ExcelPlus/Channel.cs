@@ -55,7 +55,7 @@ namespace ExcelPlus
         /// </summary>
         protected internal void SendReset()
         {
-            this.sentMessageCount = -TcpServer.HeadSize;
+            this.sentMessageCount = -TcpServer.messageHeadSize;
             this.sendMessageLength = 0;
         }
 
@@ -406,26 +406,26 @@ namespace ExcelPlus
 
         private void QuickSend()
         {
-            this.sentMessageCount = -TcpServer.HeadSize;
+            this.sentMessageCount = -TcpServer.messageHeadSize;
             this.sendMessageLength = this.SendMessage.Message.Length;
 
-            if (this.sendMessageLength + TcpServer.HeadSize > TcpServer.SocketBufferSize)
+            if (this.sendMessageLength + TcpServer.messageHeadSize > TcpServer.SocketBufferSize)
             {
-                Array.Copy(BitConverter.GetBytes(this.sendMessageLength), 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset, TcpServer.MsgLength);
-                TcpServer.sendBufferBlock.BufferBlock[this.sendBufferOffset + TcpServer.MsgLength] = this.SendMessage.MessageType;
-                Array.Copy(this.SendMessage.Message, 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset + TcpServer.HeadSize, TcpServer.SocketBufferSize - TcpServer.HeadSize);
+                Array.Copy(BitConverter.GetBytes(this.sendMessageLength), 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset, TcpServer.messageTagSize);
+                TcpServer.sendBufferBlock.BufferBlock[this.sendBufferOffset + TcpServer.messageTagSize] = this.SendMessage.MessageType;
+                Array.Copy(this.SendMessage.Message, 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset + TcpServer.messageHeadSize, TcpServer.SocketBufferSize - TcpServer.messageHeadSize);
 
                 this.isSendBusy = true;
                 this.sendChannel.SetBuffer(this.sendBufferOffset, TcpServer.SocketBufferSize);
             }
             else
             {
-                Array.Copy(BitConverter.GetBytes(this.sendMessageLength), 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset, TcpServer.MsgLength);
-                TcpServer.sendBufferBlock.BufferBlock[this.sendBufferOffset + TcpServer.MsgLength] = this.SendMessage.MessageType;
-                Array.Copy(this.SendMessage.Message, 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset + TcpServer.HeadSize, this.sendMessageLength);
+                Array.Copy(BitConverter.GetBytes(this.sendMessageLength), 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset, TcpServer.messageTagSize);
+                TcpServer.sendBufferBlock.BufferBlock[this.sendBufferOffset + TcpServer.messageTagSize] = this.SendMessage.MessageType;
+                Array.Copy(this.SendMessage.Message, 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset + TcpServer.messageHeadSize, this.sendMessageLength);
 
                 this.isSendBusy = true;
-                this.sendChannel.SetBuffer(this.sendBufferOffset, this.sendMessageLength + TcpServer.HeadSize);
+                this.sendChannel.SetBuffer(this.sendBufferOffset, this.sendMessageLength + TcpServer.messageHeadSize);
             }
 
             bool pending = this.sendChannel.AcceptSocket.SendAsync(this.sendChannel);
@@ -445,26 +445,26 @@ namespace ExcelPlus
                 this.isSendBusy = true;
             }
 
-            this.sentMessageCount = -TcpServer.HeadSize;
+            this.sentMessageCount = -TcpServer.messageHeadSize;
             this.sendMessageLength = this.SendMessage.Message.Length;
 
-            if (this.sendMessageLength + TcpServer.HeadSize > TcpServer.SocketBufferSize)
+            if (this.sendMessageLength + TcpServer.messageHeadSize > TcpServer.SocketBufferSize)
             {
-                Array.Copy(BitConverter.GetBytes(this.sendMessageLength), 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset, TcpServer.MsgLength);
-                TcpServer.sendBufferBlock.BufferBlock[this.sendBufferOffset + TcpServer.MsgLength] = this.SendMessage.MessageType;
-                Array.Copy(this.SendMessage.Message, 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset + TcpServer.HeadSize, TcpServer.SocketBufferSize - TcpServer.HeadSize);
+                Array.Copy(BitConverter.GetBytes(this.sendMessageLength), 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset, TcpServer.messageTagSize);
+                TcpServer.sendBufferBlock.BufferBlock[this.sendBufferOffset + TcpServer.messageTagSize] = this.SendMessage.MessageType;
+                Array.Copy(this.SendMessage.Message, 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset + TcpServer.messageHeadSize, TcpServer.SocketBufferSize - TcpServer.messageHeadSize);
 
                 this.isSendBusy = true;
                 this.sendChannel.SetBuffer(this.sendBufferOffset, TcpServer.SocketBufferSize);
             }
             else
             {
-                Array.Copy(BitConverter.GetBytes(this.sendMessageLength), 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset, TcpServer.MsgLength);
-                TcpServer.sendBufferBlock.BufferBlock[this.sendBufferOffset + TcpServer.MsgLength] = this.SendMessage.MessageType;
-                Array.Copy(this.SendMessage.Message, 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset + TcpServer.HeadSize, this.sendMessageLength);
+                Array.Copy(BitConverter.GetBytes(this.sendMessageLength), 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset, TcpServer.messageTagSize);
+                TcpServer.sendBufferBlock.BufferBlock[this.sendBufferOffset + TcpServer.messageTagSize] = this.SendMessage.MessageType;
+                Array.Copy(this.SendMessage.Message, 0, TcpServer.sendBufferBlock.BufferBlock, this.sendBufferOffset + TcpServer.messageHeadSize, this.sendMessageLength);
 
                 this.isSendBusy = true;
-                this.sendChannel.SetBuffer(this.sendBufferOffset, this.sendMessageLength + TcpServer.HeadSize);
+                this.sendChannel.SetBuffer(this.sendBufferOffset, this.sendMessageLength + TcpServer.messageHeadSize);
             }
 
             bool pending = this.sendChannel.AcceptSocket.SendAsync(this.sendChannel);

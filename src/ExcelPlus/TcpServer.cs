@@ -540,7 +540,7 @@ namespace ExcelPlus
         /// <param name="channel">用户Channel</param>
         protected virtual void OnReceiveMessage(Channel channel)
         {
-            TcpMessageType messageType = (TcpMessageType)receiveMessageLengthBlock.ReceiveBufferBlock[channel.msgLengthOffset + 4];
+            TcpMessageType messageType = (TcpMessageType)receiveMessageLengthBlock.ReceiveBufferBlock[channel.msgLengthOffset + messageTagSize];
 
 
             switch (messageType)
@@ -810,7 +810,7 @@ namespace ExcelPlus
                 default:
                     if (MessageReceived != null)
                     {
-                        channel.messageType = (TcpMessageType)receiveMessageLengthBlock.ReceiveBufferBlock[channel.msgLengthOffset + 4];
+                        channel.messageType = (TcpMessageType)receiveMessageLengthBlock.ReceiveBufferBlock[channel.msgLengthOffset + messageTagSize];
                         MessageReceived(channel, channel.ReceivedMessageBuffer, channel.ReceiveMessageOffset, channel.ReceiveMessageLength);
                     }
                     break;
@@ -1088,10 +1088,6 @@ namespace ExcelPlus
         protected internal const int messageHeadSize = 5;
 
         protected internal const int messageTagSize = 4;
-
-        protected internal const int HeadSize = messageHeadSize;
-
-        protected internal const int MsgLength = messageTagSize;
 
         protected internal static int messageSize1 = 512 * 128;
         protected internal static int messageSize2 = 512 * 512;
