@@ -952,8 +952,7 @@ namespace ExcelPlus
         private static void Create配置表(string s)
         {
             StringBuilder stb = new StringBuilder();
-            SQLiteConnection conn1 = new SQLiteConnection();
-            SQLiteConnection conn = conn1;
+            SQLiteConnection conn = new SQLiteConnection();
             SQLiteConnectionStringBuilder scsb = new SQLiteConnectionStringBuilder();
             scsb.DataSource = s;
             scsb.Password = "YOUR_DB_PASSWORD";

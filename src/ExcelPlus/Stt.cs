@@ -99,9 +99,8 @@ namespace ExcelPlus
         /// </summary>
         static public int GetLastInsertRowId()
         {
-            cmd.CommandText = ("select last_insert_rowid()");
-            int aRowId = Convert.ToInt32(cmd.ExecuteScalar());
-            return aRowId;
+            cmd.CommandText = "select last_insert_rowid()";
+            return Convert.ToInt32(cmd.ExecuteScalar());
         }
 
         static public int GetMaxRowId(string tbName)

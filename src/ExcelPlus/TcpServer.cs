@@ -323,8 +323,7 @@ namespace ExcelPlus
             }
             else if (e.SocketError == SocketError.ConnectionReset)
             {
-                Channel newChannel = e.UserToken as Channel;
-                CloseClientSocket(newChannel);
+                CloseClientSocket(e.UserToken as Channel);
             }
         }
 
