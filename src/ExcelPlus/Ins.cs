@@ -949,12 +949,12 @@ namespace ExcelPlus
 
         #region 创建配置表
         // 创建表
-        private static void Create配置表(string s)
+        private static void Create配置表(string file)
         {
             StringBuilder stb = new StringBuilder();
             SQLiteConnection conn = new SQLiteConnection();
             SQLiteConnectionStringBuilder scsb = new SQLiteConnectionStringBuilder();
-            scsb.DataSource = s;
+            scsb.DataSource = file;
             scsb.Password = "YOUR_DB_PASSWORD";
             conn.ConnectionString = scsb.ToString();
             conn.Open();
